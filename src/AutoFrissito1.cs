@@ -26,7 +26,7 @@ namespace AutoFrissito
         /**
          * Működéshez szükséges konstansok
          * **/
-        protected static String baseURL = "http://app3.updates.example/pdaupdate/pdaupdate.php?";
+        protected static String baseURL = Environment.GetEnvironmentVariable("PDAUPDATE_URL") ?? "http://app3.updates.example/pdaupdate/pdaupdate.php?";
         protected static String filename = "DalnolioOnlinePDAInstall.CAB";
         public static String mac = GetMacAddress();
 
