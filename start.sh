@@ -13,5 +13,5 @@ mono stubs/pdaupdate/bin/Debug/net48/pdaupdate.exe "$port" "$folder" &
 trap "kill $!" EXIT
 sleep 1
 export MONO_IOMAP=all LD_LIBRARY_PATH="$PWD/stubs/bin" PDAUPDATE_URL="http://127.0.0.1:$port/pdaupdate.php?"
-run='echo "AutoFrissito on display $DISPLAY"; mono src/bin/Debug/net48/AutoFrissito.exe'
+run='echo "AutoFrissito on DISPLAY=$DISPLAY XAUTHORITY=$XAUTHORITY"; mono src/bin/Debug/net48/AutoFrissito.exe'
 if [ -n "$DISPLAY" ]; then sh -c "$run"; else xvfb-run -a sh -c "$run"; fi
