@@ -65,7 +65,6 @@ public class FrissitoTests : IDisposable
     List<string> Run(DialogResult answer = DialogResult.OK)
     {
         List<string> messages = new List<string>();
-        FieldInfo text = null;
         using (System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer { Interval = 100 })
         {
             timer.Tick += delegate
@@ -76,7 +75,7 @@ public class FrissitoTests : IDisposable
                         window = form.Text + " " + form.Controls[0].Text;
                     if (form.GetType().Name != "MessageBoxForm" || form.DialogResult != DialogResult.None)
                         continue;
-                    text = text ?? form.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance);
+                    FieldInfo text = form.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance);
                     messages.Add((string)text.GetValue(form));
                     form.DialogResult = answer;
                 }
@@ -87,15 +86,10 @@ public class FrissitoTests : IDisposable
         return messages;
     }
 
-    static void StoreDate(string date)
-    {
-        File.WriteAllText(DateFile, date);
-    }
-
     [Fact]
     public void StartPutsTheShortcutOnTheDesktopAndOpensTheWindow()
     {
-        StoreDate(ServerDate.ToString());
+        File.WriteAllText(DateFile, ServerDate.ToString());
         Run();
         Assert.Equal("Frissités Ver.: 2020.07.01.14.00.APP3", window);
         Assert.Equal("44#\"Program Files\\PDAFrissito\\AutoFrissito.exe\"", File.ReadAllText(Shortcut));
@@ -105,7 +99,7 @@ public class FrissitoTests : IDisposable
     public void AnExistingShortcutIsNotWrittenAgain()
     {
         File.WriteAllText(Shortcut, "kept");
-        StoreDate(ServerDate.ToString());
+        File.WriteAllText(DateFile, ServerDate.ToString());
         Run();
         Assert.Equal("kept", File.ReadAllText(Shortcut));
     }
@@ -113,7 +107,7 @@ public class FrissitoTests : IDisposable
     [Fact]
     public void ServerGreetedWithTheMacAndAStoredDateNotOlderDownloadsNothing()
     {
-        StoreDate(ServerDate.ToString());
+        File.WriteAllText(DateFile, ServerDate.ToString());
         Assert.Equal(new[] { "Nincs frissités" }, Run());
         Assert.Matches(new Regex("hello=([0-9A-F]{2}:){5}[0-9A-F]{2}\\s"), ServerLog.ToString());
         Assert.False(File.Exists(Cab));
@@ -154,7 +148,7 @@ public class FrissitoTests : IDisposable
     [Fact]
     public void FailedInstallKeepsTheOldDate()
     {
-        StoreDate("5");
+        File.WriteAllText(DateFile, "5");
         File.Move("/windows/wceload.exe", "/windows/wceload.away");
         try
         {
