@@ -31,10 +31,10 @@ public class FrissitoTests : IDisposable
 
     static FrissitoTests()
     {
+        string served = Path.Combine(Updates, "DalnolioOnlinePDAInstall.CAB");
         Directory.CreateDirectory(Updates);
-        File.WriteAllBytes(Path.Combine(Updates, "DalnolioOnlinePDAInstall.CAB"), CabBytes);
-        File.SetLastWriteTimeUtc(Path.Combine(Updates, "DalnolioOnlinePDAInstall.CAB"),
-            DateTimeOffset.FromUnixTimeSeconds(ServerDate).UtcDateTime);
+        File.WriteAllBytes(served, CabBytes);
+        File.SetLastWriteTimeUtc(served, DateTimeOffset.FromUnixTimeSeconds(ServerDate).UtcDateTime);
         TcpListener free = new TcpListener(IPAddress.Loopback, 0);
         free.Start();
         string port = ((IPEndPoint)free.LocalEndpoint).Port.ToString();
@@ -46,6 +46,7 @@ public class FrissitoTests : IDisposable
 
     public FrissitoTests()
     {
+        ServerLog.GetStringBuilder().Clear();
         foreach (string file in new[] { DateFile, Cab, Shortcut, InstallerLog, TempCab })
         {
             saved[file] = File.Exists(file) ? File.ReadAllBytes(file) : null;
