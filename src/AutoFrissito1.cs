@@ -539,7 +539,7 @@ namespace AutoFrissito
             writeProgressLabel("Dátumok ellenőrzése");
             //Elsősorban elkérjük a szerverel, hogy kell e egyaltalán frissiteni.
             //Először leellenőrizzük hogy van e már a fájl, ha nincs akkor is csinálunk neki egyet.            
-            String datum = "";
+            String datum = "1"; //Üres dátumfájlnál is frissíteni kell.
             if (!System.IO.File.Exists(datumFilePath))
             {
                 System.IO.File.Create(datumFilePath).Close();
@@ -564,6 +564,12 @@ namespace AutoFrissito
 
 
             String fileDate = RemoteCommunication.getServerFileDate();
+            if (fileDate.Length == 0)
+            {
+                //A hibát a getServerFileDate már kiírta.
+                this.Close();
+                return;
+            }
             if (Convert.ToInt32(datum) < Convert.ToInt32(fileDate))
             {
                 writeProgressLabel("Frissités kezdődik");

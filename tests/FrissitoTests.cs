@@ -115,6 +115,23 @@ public class FrissitoTests : IDisposable
         Assert.Equal(ServerDate.ToString(), File.ReadAllText(DateFile));
     }
 
+    [Fact]
+    public void NoCabOnTheServerIsReportedAndTheStoredDateKept()
+    {
+        string served = Path.Combine(Updates, "DalnolioOnlinePDAInstall.CAB");
+        File.WriteAllText(DateFile, "5");
+        File.Move(served, served + ".away");
+        try
+        {
+            Assert.Equal(new[] { "A server nem elérhető, kérjük ellnőrizze a WIFI kapcsolatot. Server uzenet: " }, Run());
+        }
+        finally
+        {
+            File.Move(served + ".away", served);
+        }
+        Assert.Equal("5", File.ReadAllText(DateFile));
+    }
+
     [Theory]
     [InlineData(DialogResult.No, "Nincs internet elérhetőség! Szeretnéd újra megprobálni?")]
     [InlineData(DialogResult.Yes, "Nincs internet elérhetőség! Szeretnéd újra megprobálni?|Hiba! Vagy nincs internet, kérem probálja meg újra")]
@@ -135,9 +152,12 @@ public class FrissitoTests : IDisposable
         Assert.False(File.Exists(DateFile));
     }
 
-    [Fact]
-    public void NewerCabIsDownloadedInstalledAndItsDateStored()
+    [Theory]
+    [InlineData(null)]
+    [InlineData("")]
+    public void NewerCabIsDownloadedInstalledAndItsDateStored(string stored)
     {
+        if (stored != null) File.WriteAllText(DateFile, stored);
         Assert.Equal(new[] { "Sikeres frissites" }, Run());
         Assert.Equal(CabBytes, File.ReadAllBytes(Cab));
         Assert.Equal(CabBytes, File.ReadAllBytes(TempCab));
