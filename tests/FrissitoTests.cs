@@ -23,6 +23,7 @@ public class FrissitoTests : IDisposable
     const string TempCab = "/tmp/DalnolioOnlinePDAInstall.CAB";
     const int ServerDate = 1700000000;
     static readonly string Updates = Path.Combine(Path.GetTempPath(), "pdaupdate-tests");
+    static readonly string Served = Path.Combine(Updates, "DalnolioOnlinePDAInstall.CAB");
     static readonly StringWriter ServerLog = new StringWriter();
     static readonly byte[] CabBytes = Enumerable.Range(0, 10000).Select(i => (byte)i).ToArray();
 
@@ -31,10 +32,9 @@ public class FrissitoTests : IDisposable
 
     static FrissitoTests()
     {
-        string served = Path.Combine(Updates, "DalnolioOnlinePDAInstall.CAB");
         Directory.CreateDirectory(Updates);
-        File.WriteAllBytes(served, CabBytes);
-        File.SetLastWriteTimeUtc(served, DateTimeOffset.FromUnixTimeSeconds(ServerDate).UtcDateTime);
+        File.WriteAllBytes(Served, CabBytes);
+        File.SetLastWriteTimeUtc(Served, DateTimeOffset.FromUnixTimeSeconds(ServerDate).UtcDateTime);
         TcpListener free = new TcpListener(IPAddress.Loopback, 0);
         free.Start();
         string port = ((IPEndPoint)free.LocalEndpoint).Port.ToString();
@@ -118,16 +118,15 @@ public class FrissitoTests : IDisposable
     [Fact]
     public void NoCabOnTheServerIsReportedAndTheStoredDateKept()
     {
-        string served = Path.Combine(Updates, "DalnolioOnlinePDAInstall.CAB");
         File.WriteAllText(DateFile, "5");
-        File.Move(served, served + ".away");
+        File.Move(Served, Served + ".away");
         try
         {
             Assert.Equal(new[] { "A server nem elérhető, kérjük ellnőrizze a WIFI kapcsolatot. Server uzenet: " }, Run());
         }
         finally
         {
-            File.Move(served + ".away", served);
+            File.Move(Served + ".away", Served);
         }
         Assert.Equal("5", File.ReadAllText(DateFile));
     }
