@@ -275,21 +275,21 @@ namespace AutoFrissito
             
             try
             {
-                using (System.IO.Stream output = response.GetResponseStream())
+                using (System.IO.Stream input = response.GetResponseStream())
                 {
 
                     byte[] buffer = new byte[4096]; //memóriateknikális értelemben is eleg jobbnak.
                     int readBytes;
-                    using (System.IO.FileStream input = new System.IO.FileStream("temp.cab", System.IO.FileMode.CreateNew))
+                    using (System.IO.FileStream output = new System.IO.FileStream("temp.cab", System.IO.FileMode.CreateNew))
                     {
-                        while ((readBytes = output.Read(buffer, 0, 4096)) > 0)
+                        while ((readBytes = input.Read(buffer, 0, buffer.Length)) > 0)
                         {
-                            input.Write(buffer, 0, readBytes);
+                            output.Write(buffer, 0, readBytes);
                         }
-                        input.Close();
+                        output.Close();
                     }
 
-                    output.Close();
+                    input.Close();
                     
                 }
                 response.Close();
