@@ -573,18 +573,18 @@ namespace AutoFrissito
             if (Convert.ToInt32(datum) < Convert.ToInt32(fileDate))
             {
                 writeProgressLabel("Frissités kezdődik");
-                bool download = false;
+                bool downloadFailed = false;
                 try
                 {
-                    download = !RemoteCommunication.downloadFile();
+                    downloadFailed = !RemoteCommunication.downloadFile();
                 }
                 catch (Exception ex)
                 {
                     MessageBox.Show(ex.Message);
                     MessageBox.Show(ex.StackTrace);
-                    download = true;
+                    downloadFailed = true;
                 }
-                if (!download)
+                if (!downloadFailed)
                 {
                     //Fájldátum tároló fájl létrehozása
                     System.IO.File.Delete(datumFilePath);
