@@ -42,14 +42,13 @@ namespace AutoFrissito
         {
             UInt32 len = 0;
             GetAdaptersInfo(null, ref len);
-            byte[] buffer = new byte[(UInt32)len];
+            byte[] buffer = new byte[len];
             int res = GetAdaptersInfo(buffer, ref len);
             if (res == 0)
             {
-                string mac = "";
                 //Mivel itt egy byte tömb, karakterenként kell végig járni, szinten magát az ip címet.
                 int macLength = BitConverter.ToInt32(buffer, 400);
-                mac = BitConverter.ToString(buffer, 404, macLength);
+                string mac = BitConverter.ToString(buffer, 404, macLength);
                 mac = mac.Replace("-", ":"); //Azért mert a szerver full hiba,ha a mac - os tagol, XML küldésben maid hiba lsz,ha : ok.
                 return mac;
             }
@@ -553,7 +552,7 @@ namespace AutoFrissito
             {
                 using (StreamReader input = System.IO.File.OpenText(datumFilePath))
                 {
-                    string str = "";
+                    string str;
                     if ((str = input.ReadLine()) != null)
                     {
                         datum = str;
