@@ -487,11 +487,6 @@ namespace AutoFrissito
             INSTANCE = this;
 
             int GUIBORDER = Screen.PrimaryScreen.WorkingArea.Width - 10;
-            int COLUMN = (Screen.PrimaryScreen.WorkingArea.Width / 2) - 8;
-            int TEXTBOXMID = COLUMN - 4;
-
-            int COLUMNW = ((GUIBORDER - 16) / 3);
-            int ROW = 4;
             //fönő label
             label1.Width = GUIBORDER-8;
             label1.Location = new System.Drawing.Point(4, label1.Location.Y);
